@@ -1,0 +1,9 @@
+namespace EvsaBex.MessageServices.BusinessClasses
+{
+    public enum LogLevel
+    {
+        Detailed,
+        Normal,
+        ExceptionOnly
+    }
+}
