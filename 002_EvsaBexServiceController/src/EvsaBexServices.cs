@@ -46,7 +46,8 @@ namespace EvsaBex.ServiceController
             Not_Deployed,
             Not_Installed,
             Stopped,
-            Running
+            Running,
+            Status_Read_Error
         }
 
         /// <summary>

@@ -1,0 +1,30 @@
+namespace EvsaBex.ServiceController.Properties
+{
+    /// <summary>
+    /// A strongly-typed resource class, for looking up localized strings, etc.
+    /// </summary>
+    internal class Resources
+    {
+        private static global::System.Resources.ResourceManager resourceMan;
+
+        internal static global::System.Resources.ResourceManager ResourceManager
+        {
+            get
+            {
+                if (object.ReferenceEquals(resourceMan, null))
+                {
+                    resourceMan = new global::System.Resources.ResourceManager("EvsaBex.ServiceController.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        internal static System.Drawing.Bitmap EvsaBex_logo_Text
+        {
+            get
+            {
+                return ((System.Drawing.Bitmap)(ResourceManager.GetObject("EvsaBex_logo_Text")));
+            }
+        }
+    }
+}
