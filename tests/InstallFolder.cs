@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 
 namespace EvsaBex.Tests
 {
@@ -24,6 +26,13 @@ namespace EvsaBex.Tests
         }
 
         public string File(string name) => System.IO.Path.Combine(Path, name);
+
+        public void SetSetting(string key, string value)
+        {
+            XDocument config = XDocument.Load(File("HIM.exe.config"));
+            config.Descendants("add").Single(add => (string)add.Attribute("key") == key).SetAttributeValue("value", value);
+            config.Save(File("HIM.exe.config"));
+        }
 
         public void Dispose()
         {

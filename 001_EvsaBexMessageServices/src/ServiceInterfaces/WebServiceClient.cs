@@ -32,7 +32,7 @@ namespace EvsaBex.MessageServices.ServiceInterfaces
             try
             {
                 string exeFile = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                string userKeyFile = exeFile.Replace("\\HIM.exe", "\\VB.snk");
+                string userKeyFile = Path.Combine(Path.GetDirectoryName(exeFile), "VB.snk");
 
                 userKey = MessageFile.GetFileText(userKeyFile);
             }
