@@ -493,6 +493,7 @@ namespace EvsaBex.ServiceController
                     {
                         ConfigurationFileRead();
                         ConfigurationFileUpdate();
+                        Controller = new System.ServiceProcess.ServiceController(ServiceName, MachineName);
 
                         // The files are now in place but the service is not registered yet, so
                         // Status moves from Not_Deployed to Not_Installed.
@@ -528,7 +529,7 @@ namespace EvsaBex.ServiceController
                 {
                     // Strips the folder prefix to get the bare file name, for example
                     // "…\ServiceUpdates\x.dll" becomes "x.dll".
-                    string FileName = file.Replace(UpdatesFolder, "");
+                    string FileName = Path.GetFileName(file);
 
                     // The service config file is copied only on a first install, so an update
                     // never overwrites the operator's saved settings; every other file in the
