@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -16,7 +15,6 @@ namespace EvsaBex.Tests
         public const string Endpoint = "http://localhost:5081";
         public readonly string AppFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "vb-apps-" + Guid.NewGuid().ToString("N"))).FullName;
         public readonly string LogFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "vb-logs-" + Guid.NewGuid().ToString("N"))).FullName;
-        public readonly List<string> Output = new List<string>();
         private Process process;
 
         public WebServiceStandIn()
@@ -38,7 +36,7 @@ namespace EvsaBex.Tests
             process.StartInfo = new ProcessStartInfo("python3",
                 $"{Path.Combine(script, "stubs", "vb_web_service.py")} --port 5081 --namespace urn:VbWebService --facility A0A001-A --facility B0B002-B --app-folder {AppFolder} --app-version 9.9.9.9 --log-folder {LogFolder}")
             { UseShellExecute = false, RedirectStandardOutput = true };
-            process.OutputDataReceived += (sender, line) => { lock (Output) Output.Add(line.Data); started.Set(); };
+            process.OutputDataReceived += (sender, line) => started.Set();
             process.Start();
             process.BeginOutputReadLine();
             started.Wait(10000);
@@ -50,14 +48,12 @@ namespace EvsaBex.Tests
             process.WaitForExit();
         }
 
-        /// <summary>A call to the stand-in as the facility given.</summary>
-        public string Call(string method, string path, string facility)
+        /// <summary>A GET from the stand-in as the facility given.</summary>
+        public string Get(string path, string facility)
         {
             var request = (HttpWebRequest)WebRequest.Create(Endpoint + path);
-            request.Method = method;
             request.Headers.Add("FACILITYID", facility);
             request.Headers.Add("USERKEY", "test-user-key");
-            if (method != "GET") request.ContentLength = 0;
             using (var response = request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
                 return reader.ReadToEnd();

@@ -48,7 +48,7 @@ namespace EvsaBex.Tests
                 Assert.True(File.Exists(install.File("ARCHIVE/good.hl7")));
                 Assert.True(File.Exists(install.File("ERROR/notes.txt")));
                 Assert.True(File.Exists(install.File("ERROR/stranger.hl7")));
-                string waiting = web.Call("GET", "/HiMessages/B0B002-B", "B0B002-B");
+                string waiting = web.Get("/HiMessages/B0B002-B", "B0B002-B");
                 Assert.Contains("<messageFileName>good.hl7</messageFileName>", waiting);
                 Assert.DoesNotContain("stranger.hl7", waiting);
             }
@@ -132,7 +132,7 @@ namespace EvsaBex.Tests
                     foreach (string folder in new[] { "OUT", "IN", "ERROR", "ARCHIVE" })
                         Assert.True(Directory.Exists(install.File("VB_Messages/" + folder)), folder);
                     Assert.Empty(Directory.GetFiles(install.File("VB_Messages/OUT")));
-                    Assert.Contains("<messageFileName>waiting.hl7</messageFileName>", web.Call("GET", "/HiMessages/B0B002-B", "B0B002-B"));
+                    Assert.Contains("<messageFileName>waiting.hl7</messageFileName>", web.Get("/HiMessages/B0B002-B", "B0B002-B"));
 
                     // S5: the receive timer finds nothing and collects the application files
                     WaitFor(() => File.Exists(install.File("ServiceUpdates/HimNotes.txt")), 90);
@@ -145,7 +145,7 @@ namespace EvsaBex.Tests
 
                 // S7: OnStop takes the facility off-line
                 WaitFor(() => !File.Exists(install.File("HIM.lock")), 30);
-                Assert.Contains("<HpiFacilityId>C0C003-C</HpiFacilityId><HimOnLine>false</HimOnLine>", web.Call("GET", "/HimDirectory/A0A001-A", "A0A001-A"));
+                Assert.Contains("<HpiFacilityId>C0C003-C</HpiFacilityId><HimOnLine>false</HimOnLine>", web.Get("/HimDirectory/A0A001-A", "A0A001-A"));
                 Assert.Contains("C0C003-C :  Taken Off-Line", File.ReadAllText(install.File("VB.Log")));
             }
         }
