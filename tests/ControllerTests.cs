@@ -73,7 +73,7 @@ namespace EvsaBex.Tests
 
                 Assert.True(service.StopService());
                 Assert.Equal(EvsaBexServices.VbServiceStatus.Stopped, service.Status);
-                Assert.Contains("<HpiFacilityId>D0D004-D</HpiFacilityId><HimOnLine>false</HimOnLine>", web.Get("/HimDirectory/A0A001-A", "A0A001-A"));
+                Assert.Contains("<HpiFacilityId>D0D004-D</HpiFacilityId><HimOnLine>false</HimOnLine>", web.Call("/HimDirectory/A0A001-A", "A0A001-A"));
 
                 Assert.True(service.UnInstallService());
                 Assert.Equal(EvsaBexServices.VbServiceStatus.Not_Installed, service.Status);

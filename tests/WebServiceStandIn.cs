@@ -48,12 +48,18 @@ namespace EvsaBex.Tests
             process.WaitForExit();
         }
 
-        /// <summary>A GET from the stand-in as the facility given.</summary>
-        public string Get(string path, string facility)
+        /// <summary>A GET from the stand-in as the facility given, or a POST of the body given.</summary>
+        public string Call(string path, string facility, string body = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(Endpoint + path);
             request.Headers.Add("FACILITYID", facility);
             request.Headers.Add("USERKEY", "test-user-key");
+            if (body != null)
+            {
+                request.Method = "POST";
+                using (var writer = new StreamWriter(request.GetRequestStream()))
+                    writer.Write(body);
+            }
             using (var response = request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
                 return reader.ReadToEnd();

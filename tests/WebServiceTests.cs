@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Threading;
 using EvsaBex.MessageServices.BusinessWorkflows;
 using Xunit;
@@ -38,17 +39,34 @@ namespace EvsaBex.Tests
             using (var install = new InstallFolder())
             {
                 string root = MessageFolders(install);
+                var directory = WorkflowHandler.GetEndpointDirectory("A0A001-A");
                 File.WriteAllText(install.File("OUT/good.hl7"), string.Format(Message, "B0B002-B"));
                 File.WriteAllText(install.File("OUT/notes.txt"), "not a message");
                 File.WriteAllText(install.File("OUT/stranger.hl7"), string.Format(Message, "Z9Z999-Z"));
+                File.WriteAllText(install.File("ARCHIVE/good.hl7"), "sent before");
+                File.WriteAllText(install.File("ERROR/notes.txt"), "refused before");
 
-                WorkflowHandler.SendMessages(root, "A0A001-A", WorkflowHandler.GetEndpointDirectory("A0A001-A"), true);
+                // A message that could not be posted waits in OUT for the next pass
+                web.Stop();
+                try
+                {
+                    WorkflowHandler.SendMessages(root, "A0A001-A", directory, true);
+                }
+                finally
+                {
+                    web.Start();
+                }
+                Assert.Equal(new[] { install.File("OUT/good.hl7") }, Directory.GetFiles(install.File("OUT")));
 
+                WorkflowHandler.SendMessages(root, "A0A001-A", directory, true);
+
+                // Files of the same names moved there before are kept beside them
                 Assert.Empty(Directory.GetFiles(install.File("OUT")));
-                Assert.True(File.Exists(install.File("ARCHIVE/good.hl7")));
-                Assert.True(File.Exists(install.File("ERROR/notes.txt")));
+                Assert.Equal("sent before", File.ReadAllText(install.File("ARCHIVE/good.hl7")));
+                Assert.Equal(2, Directory.GetFiles(install.File("ARCHIVE"), "good.hl7*").Length);
+                Assert.Equal(2, Directory.GetFiles(install.File("ERROR"), "notes.txt*").Length);
                 Assert.True(File.Exists(install.File("ERROR/stranger.hl7")));
-                string waiting = web.Get("/HiMessages/B0B002-B", "B0B002-B");
+                string waiting = web.Call("/HiMessages/B0B002-B", "B0B002-B");
                 Assert.Contains("<messageFileName>good.hl7</messageFileName>", waiting);
                 Assert.DoesNotContain("stranger.hl7", waiting);
             }
@@ -61,11 +79,15 @@ namespace EvsaBex.Tests
             {
                 string root = MessageFolders(install);
                 string message = string.Format(Message, "A0A001-A");
+                // A message that can't be decoded is left, and the one after it is still received
+                web.Call("/HiMessage", "B0B002-B", "<SaveHiMessageRequest><fileName>broken.hl7</fileName><messageHeader>" +
+                    SecurityElement.Escape(message.Split('\r')[0]) + "</messageHeader><encryptedMessage>not-encrypted</encryptedMessage></SaveHiMessageRequest>");
                 File.WriteAllText(install.File("OUT/to-self.hl7"), message);
                 WorkflowHandler.SendMessages(root, "A0A001-A", WorkflowHandler.GetEndpointDirectory("A0A001-A"), true);
 
                 Assert.Equal(1, WorkflowHandler.ReceiveMessages("A0A001-A", root));
                 Assert.Equal(message, File.ReadAllText(install.File("IN/to-self.hl7")));
+                Assert.False(File.Exists(install.File("IN/broken.hl7")));
                 Assert.Equal(0, WorkflowHandler.ReceiveMessages("A0A001-A", root));
             }
         }
@@ -132,7 +154,7 @@ namespace EvsaBex.Tests
                     foreach (string folder in new[] { "OUT", "IN", "ERROR", "ARCHIVE" })
                         Assert.True(Directory.Exists(install.File("VB_Messages/" + folder)), folder);
                     Assert.Empty(Directory.GetFiles(install.File("VB_Messages/OUT")));
-                    Assert.Contains("<messageFileName>waiting.hl7</messageFileName>", web.Get("/HiMessages/B0B002-B", "B0B002-B"));
+                    Assert.Contains("<messageFileName>waiting.hl7</messageFileName>", web.Call("/HiMessages/B0B002-B", "B0B002-B"));
 
                     // S5: the receive timer finds nothing and collects the application files
                     WaitFor(() => File.Exists(install.File("ServiceUpdates/HimNotes.txt")), 90);
@@ -145,7 +167,7 @@ namespace EvsaBex.Tests
 
                 // S7: OnStop takes the facility off-line
                 WaitFor(() => !File.Exists(install.File("HIM.lock")), 30);
-                Assert.Contains("<HpiFacilityId>C0C003-C</HpiFacilityId><HimOnLine>false</HimOnLine>", web.Get("/HimDirectory/A0A001-A", "A0A001-A"));
+                Assert.Contains("<HpiFacilityId>C0C003-C</HpiFacilityId><HimOnLine>false</HimOnLine>", web.Call("/HimDirectory/A0A001-A", "A0A001-A"));
                 Assert.Contains("C0C003-C :  Taken Off-Line", File.ReadAllText(install.File("VB.Log")));
             }
         }

@@ -44,10 +44,14 @@ namespace EvsaBex.MessageServices
 
             sendMessagesTimer.Interval = 600000;
             sendMessagesTimer.Enabled = false;
+            // Started again when a pass ends, so a pass that outlasts the interval is not overlapped
+            sendMessagesTimer.AutoReset = false;
             sendMessagesTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.SendMessagesTimer_Elapsed);
 
             receiveMessagesTimer.Interval = 600000;
             receiveMessagesTimer.Enabled = false;
+            // Started again when a pass ends, so a pass that outlasts the interval is not overlapped
+            receiveMessagesTimer.AutoReset = false;
             receiveMessagesTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.ReceiveMessagesTimer_Elapsed);
         }
 
@@ -181,6 +185,10 @@ namespace EvsaBex.MessageServices
             {
                 Log.Write("ERROR (Sender): " + ex.Message, LogLevel.ExceptionOnly);
             }
+            finally
+            {
+                this.sendMessagesTimer.Start();
+            }
         }
 
         private void ReceiveMessagesTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -196,6 +204,10 @@ namespace EvsaBex.MessageServices
             catch (Exception ex)
             {
                 Log.Write("ERROR (Receiver): " + ex.Message, LogLevel.ExceptionOnly);
+            }
+            finally
+            {
+                this.receiveMessagesTimer.Start();
             }
         }
 

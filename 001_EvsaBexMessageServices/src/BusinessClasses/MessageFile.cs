@@ -96,6 +96,11 @@ namespace EvsaBex.MessageServices.BusinessClasses
                 }
                 catch { }
             }
+            else
+            {
+                // Not moved out of OUT: the next send pass tries it again
+                throw new Exception("VB Message Not Posted: " + Path.GetFileName(fileName));
+            }
         }
         #endregion
         #region Private (Static) Methods
@@ -249,10 +254,11 @@ namespace EvsaBex.MessageServices.BusinessClasses
             int intBytesInCurrentBlock;
 
             AesCryptoServiceProvider aesProvider = new AesCryptoServiceProvider();
+            ICryptoTransform aesEncryptor = aesProvider.CreateEncryptor(desKey, desIV);
 
             CryptoStream csEncryptediver = new CryptoStream(
                 msEncryptedDatate,
-                aesProvider.CreateEncryptor(desKey, desIV),
+                aesEncryptor,
                 CryptoStreamMode.Write);
 
             while (lngBytesProcessed < lenSrceFileLen)
@@ -270,6 +276,8 @@ namespace EvsaBex.MessageServices.BusinessClasses
             csEncryptediver.Close();
             msEncryptedDatate.Close();
             msPlainTextirce.Close();
+            aesEncryptor.Dispose();
+            aesProvider.Dispose();
 
             return strEncryptedData;
         }
@@ -300,10 +308,11 @@ namespace EvsaBex.MessageServices.BusinessClasses
             int intBytesInCurrentBlock;
 
             AesCryptoServiceProvider aesProvider = new AesCryptoServiceProvider();
+            ICryptoTransform aesDecryptor = aesProvider.CreateDecryptor(desKey, desIV);
 
             CryptoStream csPlainTextrver = new CryptoStream(
                 msPlainTexteam,
-                aesProvider.CreateDecryptor(desKey, desIV),
+                aesDecryptor,
                 CryptoStreamMode.Write);
 
             while (lngBytesProcessed < lenSrceFileLen)
@@ -321,6 +330,8 @@ namespace EvsaBex.MessageServices.BusinessClasses
             csPlainTextrver.Close();
             msPlainTexteam.Close();
             msEncryptedDatace.Close();
+            aesDecryptor.Dispose();
+            aesProvider.Dispose();
             return strDecryptedData;
         }
 

@@ -50,7 +50,7 @@ namespace EvsaBex.MessageServices.BusinessClasses
 
                             if (archiveMessages)
                             {
-                                string archiveFile = vbFile.Replace(outFolder, archFolder);
+                                string archiveFile = GetUnusedFileName(vbFile.Replace(outFolder, archFolder));
                                 File.Move(vbFile, archiveFile);
                             }
                             else
@@ -60,7 +60,7 @@ namespace EvsaBex.MessageServices.BusinessClasses
                         }
                         else
                         {
-                            string errorFileName = vbFile.Replace(outFolder, errFolder);
+                            string errorFileName = GetUnusedFileName(vbFile.Replace(outFolder, errFolder));
                             try
                             {
                                 File.Move(vbFile, errorFileName);
@@ -110,25 +110,32 @@ namespace EvsaBex.MessageServices.BusinessClasses
 
                     foreach (XElement xeHiMessageFile in xdMessagesDoc.Root.Descendants(ns + "HiMessageFile"))
                     {
-                        ++messageCount;
+                        // A message that fails is logged and left uncollected, and the rest are still taken
+                        try
+                        {
+                            string msgFileName = Path.GetFileName
+                                (xeHiMessageFile.Element(ns + "messageFileName").Value);
 
-                        string msgFileName = Path.GetFileName
-                            (xeHiMessageFile.Element(ns + "messageFileName").Value);
+                            Log.Write("Collected Message File: " + msgFileName, LogLevel.Detailed);
 
-                        Log.Write("Collected Message File: " + msgFileName, LogLevel.Detailed);
+                            string eecData = xeHiMessageFile.Element(ns + "fileText").Value;
+                            string decompressedData = MessageFile.Get_Decoded_Decrypted_Decompressed_Data(eecData);
 
-                        string eecData = xeHiMessageFile.Element(ns + "fileText").Value;
-                        string decompressedData = MessageFile.Get_Decoded_Decrypted_Decompressed_Data(eecData);
+                            string newFileName = inFolder + msgFileName;
+                            File.WriteAllText(newFileName, decompressedData);
+                            ++messageCount;
 
-                        string newFileName = inFolder + msgFileName;
-                        File.WriteAllText(newFileName, decompressedData);
+                            Log.Write("Saved: " + newFileName, LogLevel.Detailed);
 
-                        Log.Write("Saved: " + newFileName, LogLevel.Detailed);
+                            string dbKey = xeHiMessageFile.Element(ns + "dbKey").Value;
+                            string postConfirmed = WebServiceClient.PutMessageCollected(dbKey);
 
-                        string dbKey = xeHiMessageFile.Element(ns + "dbKey").Value;
-                        string postConfirmed = WebServiceClient.PutMessageCollected(dbKey);
-
-                        Log.Write("Message Collected Update Response: " + postConfirmed, LogLevel.Detailed);
+                            Log.Write("Message Collected Update Response: " + postConfirmed, LogLevel.Detailed);
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Write("ERROR: " + ex.Message, LogLevel.ExceptionOnly);
+                        }
                     }
                 }
             }
@@ -177,6 +184,12 @@ namespace EvsaBex.MessageServices.BusinessClasses
             fullName += userFolder;
 
             return fullName;
+        }
+
+        // A file of the same name already in the folder is kept: the file moved there takes a time stamp
+        private static string GetUnusedFileName(string fileName)
+        {
+            return File.Exists(fileName) ? fileName + "." + DateTime.Now.ToString("yyyyMMddHHmmssfff") : fileName;
         }
 
         internal static string GetFullPathNameRootFolder(string defaultRootFolder)

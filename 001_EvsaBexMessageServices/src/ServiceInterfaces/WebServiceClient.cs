@@ -70,8 +70,9 @@ namespace EvsaBex.MessageServices.ServiceInterfaces
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Write("ERROR: " + ex.Message, LogLevel.ExceptionOnly);
                 responseValue = string.Empty;
             }
 
