@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using EvsaBex.ServiceController;
 using Xunit;
@@ -28,7 +30,7 @@ namespace EvsaBex.Tests
         [Fact]
         public void C1_OpenShowsTheStateOfTheInstallFolder()
         {
-            using (new InstallFolder())
+            using (var install = new InstallFolder())
             using (var form = new EvsaBexServiceController())
             {
                 form.Show();
@@ -41,6 +43,16 @@ namespace EvsaBex.Tests
                 Assert.Equal(@".\VB_Messages\", Text(form, "txtVbMessageRootFolder"));
                 Assert.True(form.Controls.Find("InstallButton", true)[0].Enabled);
                 Assert.False(form.Controls.Find("StartButton", true)[0].Enabled);
+
+                // The update timer shows the key file loaded since, and keeps an unsaved edit
+                form.Controls.Find("txtEndpointId", true)[0].Text = "G0G007-G";
+                File.WriteAllText(install.File("VB.snk"), "facility-g-key");
+                var updateTimer = (Timer)form.GetType().GetField("UpdateTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                updateTimer.Interval = 100;
+                for (var clock = Stopwatch.StartNew(); Text(form, "KeyFileLabel") != "Key File: OK" && clock.Elapsed.TotalSeconds < 10;)
+                    Application.DoEvents();
+                Assert.Equal("Key File: OK", Text(form, "KeyFileLabel"));
+                Assert.Equal("G0G007-G", Text(form, "txtEndpointId"));
                 form.Close();
             }
         }
@@ -74,6 +86,13 @@ namespace EvsaBex.Tests
                 Assert.True(service.StopService());
                 Assert.Equal(EvsaBexServices.VbServiceStatus.Stopped, service.Status);
                 Assert.Contains("<HpiFacilityId>D0D004-D</HpiFacilityId><HimOnLine>false</HimOnLine>", web.Call("/HimDirectory/A0A001-A", "A0A001-A"));
+
+                // A service that exits while starting is reported, not waited for without end
+                File.WriteAllText(install.File("HIM.exe.config"), File.ReadAllText(install.File("HIM.exe.config")).Replace("key=\"EndpointId\"", "key=\"Unknown\""));
+                Task<bool> start = Task.Run(() => service.StartService());
+                Assert.True(start.Wait(60000));
+                Assert.False(start.Result);
+                Assert.Equal(EvsaBexServices.VbServiceStatus.Stopped, service.Status);
 
                 Assert.True(service.UnInstallService());
                 Assert.Equal(EvsaBexServices.VbServiceStatus.Not_Installed, service.Status);

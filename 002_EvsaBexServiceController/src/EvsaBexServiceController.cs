@@ -108,16 +108,18 @@ namespace EvsaBex.ServiceController {
 				this.KeyFileLabel.Text = $"Key File: {(this.keyFileExists ? "OK" : "MISSING")}";
 
 				// On a read error the settings fields keep their previous contents, because the
-				// values from the service can't be relied on.
+				// values from the service can't be relied on; so do unsaved edits.
 				if (this.vbService.Status != EvsaBexServices.VbServiceStatus.Status_Read_Error) {
-					this.txtEndpointId.Text = this.vbService.EndpointID;
-					this.directoryIntervalUpDown.Value = this.vbService.PollingInterval_Directory;
-					this.senderIntervalUpDown.Value = this.vbService.PollingInterval_Sender;
-					this.receiverIntervalUpDown.Value = this.vbService.PollingInterval_Receiver;
-					this.archiveChkBox.Checked = this.vbService.ArchiveMessages;
-					this.txtVbMessageRootFolder.Text = this.vbService.VbMessageRootFolder;
-					this.txtLogFileName.Text = this.vbService.LogFileName;
-					this.cboLogLevel.Text = this.vbService.LogLevel;
+					if (!this.unsavedConfigChanges) {
+						this.txtEndpointId.Text = this.vbService.EndpointID;
+						this.directoryIntervalUpDown.Value = this.vbService.PollingInterval_Directory;
+						this.senderIntervalUpDown.Value = this.vbService.PollingInterval_Sender;
+						this.receiverIntervalUpDown.Value = this.vbService.PollingInterval_Receiver;
+						this.archiveChkBox.Checked = this.vbService.ArchiveMessages;
+						this.txtVbMessageRootFolder.Text = this.vbService.VbMessageRootFolder;
+						this.txtLogFileName.Text = this.vbService.LogFileName;
+						this.cboLogLevel.Text = this.vbService.LogLevel;
+					}
 
 					// Stays enabled only while the key file is missing. The Running branch below
 					// leaves this value in place, and the Stopped and Not_Installed branches set

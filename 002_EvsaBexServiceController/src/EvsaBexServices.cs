@@ -222,9 +222,9 @@ namespace EvsaBex.ServiceController
                 if ( Controller.Status != ServiceControllerStatus.Running )
                 {
                     Controller.Start();
-                    // WaitForStatus has no timeout here, so this call blocks until the service
-                    // reports Running.
-                    Controller.WaitForStatus(ServiceControllerStatus.Running);
+                    // A service that exits while starting is reported after the 30 seconds that
+                    // the Service Control Manager gives a service to start.
+                    Controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                 }
             }
             catch (Exception error)
@@ -482,14 +482,17 @@ namespace EvsaBex.ServiceController
 
                     if (NeedToInstall)
                     {
-                        if ( CopyNewFiles(FirstInstall) )
+                        // Nothing is copied over a service that could not be stopped, and a failed
+                        // copy is reported.
+                        ok = ( ServiceStartRequired || !ServiceRunning ) && CopyNewFiles(FirstInstall);
+                        if ( ok )
                             Version = UpdateVersionString;
                     }
 
                     // On a first install the freshly copied config is read and written straight
                     // back, which fills in defaults for empty values and appends a trailing
                     // backslash to the message root folder.
-                    if ( FirstInstall )
+                    if ( FirstInstall && ok )
                     {
                         ConfigurationFileRead();
                         ConfigurationFileUpdate();

@@ -114,8 +114,14 @@ namespace System.ServiceProcess
 
         public void WaitForStatus(ServiceControllerStatus desiredStatus)
         {
-            while (Status != desiredStatus)
-                Thread.Sleep(250);
+            WaitForStatus(desiredStatus, TimeSpan.MaxValue);
+        }
+
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+        {
+            for (Stopwatch clock = Stopwatch.StartNew(); Status != desiredStatus; Thread.Sleep(250))
+                if (clock.Elapsed > timeout)
+                    throw new TimeoutException("Time out has expired and the operation has not been completed.");
         }
     }
 
