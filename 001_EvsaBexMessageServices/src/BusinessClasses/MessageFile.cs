@@ -215,9 +215,9 @@ namespace EvsaBex.MessageServices.BusinessClasses
         internal static string Get_Compressed_Encrypted_Encoded_Data(string fileText)
         {
             string compressedData = ZipData(fileText);
-            string dataBytes = EncryptData(compressedData);
+            string encryptedData = EncryptData(compressedData);
 
-            return dataBytes;
+            return encryptedData;
         }
 
         internal static string Get_Decoded_Decrypted_Decompressed_Data(string eecData)
@@ -230,8 +230,8 @@ namespace EvsaBex.MessageServices.BusinessClasses
 
         private static string EncryptData(string fileText)
         {
-            byte[] bDesKey = Encoding.UTF8.GetBytes(ENCRYPTION_KEY);
-            return EncryptDataAES(fileText, bDesKey, bDesKey);
+            byte[] keyBytes = Encoding.UTF8.GetBytes(ENCRYPTION_KEY);
+            return EncryptDataAES(fileText, keyBytes, keyBytes);
         }
 
         [SuppressMessage("Microsoft.Reliability",
@@ -240,42 +240,42 @@ namespace EvsaBex.MessageServices.BusinessClasses
         [SuppressMessage("Microsoft.Usage", 
                          "CA2202:Do not dispose objects multiple times",
                          Justification = "FX Cop Over-zealous")]
-        private static string EncryptDataAES(string fileText, byte[] desKey, byte[] desIV)
+        private static string EncryptDataAES(string fileText, byte[] aesKey, byte[] aesIV)
         {
             byte[] buffer = Encoding.UTF8.GetBytes(fileText);
-            MemoryStream msPlainTextirce = new MemoryStream(buffer);
-            MemoryStream msEncryptedDatate = new MemoryStream();
+            MemoryStream msPlainText = new MemoryStream(buffer);
+            MemoryStream msEncryptedData = new MemoryStream();
 
-            msEncryptedDatate.SetLength(0);
+            msEncryptedData.SetLength(0);
 
             byte[] byBuffer = new byte[100];
             long lngBytesProcessed = 0;
-            long lenSrceFileLen = msPlainTextirce.Length;
+            long lenSrceFileLen = msPlainText.Length;
             int intBytesInCurrentBlock;
 
             AesCryptoServiceProvider aesProvider = new AesCryptoServiceProvider();
-            ICryptoTransform aesEncryptor = aesProvider.CreateEncryptor(desKey, desIV);
+            ICryptoTransform aesEncryptor = aesProvider.CreateEncryptor(aesKey, aesIV);
 
-            CryptoStream csEncryptediver = new CryptoStream(
-                msEncryptedDatate,
+            CryptoStream csEncryptedData = new CryptoStream(
+                msEncryptedData,
                 aesEncryptor,
                 CryptoStreamMode.Write);
 
             while (lngBytesProcessed < lenSrceFileLen)
             {
-                intBytesInCurrentBlock = msPlainTextirce.Read(byBuffer, 0, 100);
-                csEncryptediver.Write(byBuffer, 0, intBytesInCurrentBlock);
+                intBytesInCurrentBlock = msPlainText.Read(byBuffer, 0, 100);
+                csEncryptedData.Write(byBuffer, 0, intBytesInCurrentBlock);
                 lngBytesProcessed = lngBytesProcessed + intBytesInCurrentBlock;
             }
 
-            csEncryptediver.FlushFinalBlock();
+            csEncryptedData.FlushFinalBlock();
 
-            msEncryptedDatate.Position = 0;
-            string strEncryptedData = Convert.ToBase64String(msEncryptedDatate.ToArray());
+            msEncryptedData.Position = 0;
+            string strEncryptedData = Convert.ToBase64String(msEncryptedData.ToArray());
 
-            csEncryptediver.Close();
-            msEncryptedDatate.Close();
-            msPlainTextirce.Close();
+            csEncryptedData.Close();
+            msEncryptedData.Close();
+            msPlainText.Close();
             aesEncryptor.Dispose();
             aesProvider.Dispose();
 
@@ -285,8 +285,8 @@ namespace EvsaBex.MessageServices.BusinessClasses
 
         private static string DecryptData(string fileText)
         {
-            byte[] bDesKey = Encoding.UTF8.GetBytes(ENCRYPTION_KEY);
-            return DecryptDataAES(fileText, bDesKey, bDesKey);
+            byte[] keyBytes = Encoding.UTF8.GetBytes(ENCRYPTION_KEY);
+            return DecryptDataAES(fileText, keyBytes, keyBytes);
         }
 
     [SuppressMessage("Microsoft.Reliability",
@@ -295,41 +295,41 @@ namespace EvsaBex.MessageServices.BusinessClasses
     [SuppressMessage("Microsoft.Usage", 
                       "CA2202:Do not dispose objects multiple times",
                       Justification = "FX Cop Over-zealous")]
-    private static string DecryptDataAES(string fileText, byte[] desKey, byte[] desIV)
+    private static string DecryptDataAES(string fileText, byte[] aesKey, byte[] aesIV)
     {
             byte[] bBuffer = Convert.FromBase64String(fileText);
-            MemoryStream msEncryptedDatace = new MemoryStream(bBuffer);
-            MemoryStream msPlainTexteam = new MemoryStream();
-            msPlainTexteam.SetLength(0);
+            MemoryStream msEncryptedData = new MemoryStream(bBuffer);
+            MemoryStream msPlainText = new MemoryStream();
+            msPlainText.SetLength(0);
 
             byte[] byBuffer = new byte[100];
             long lngBytesProcessed = 0;
-            long lenSrceFileLen = msEncryptedDatace.Length;
+            long lenSrceFileLen = msEncryptedData.Length;
             int intBytesInCurrentBlock;
 
             AesCryptoServiceProvider aesProvider = new AesCryptoServiceProvider();
-            ICryptoTransform aesDecryptor = aesProvider.CreateDecryptor(desKey, desIV);
+            ICryptoTransform aesDecryptor = aesProvider.CreateDecryptor(aesKey, aesIV);
 
-            CryptoStream csPlainTextrver = new CryptoStream(
-                msPlainTexteam,
+            CryptoStream csPlainText = new CryptoStream(
+                msPlainText,
                 aesDecryptor,
                 CryptoStreamMode.Write);
 
             while (lngBytesProcessed < lenSrceFileLen)
             {
-                intBytesInCurrentBlock = msEncryptedDatace.Read(byBuffer, 0, 100);
-                csPlainTextrver.Write(byBuffer, 0, intBytesInCurrentBlock);
+                intBytesInCurrentBlock = msEncryptedData.Read(byBuffer, 0, 100);
+                csPlainText.Write(byBuffer, 0, intBytesInCurrentBlock);
                 lngBytesProcessed = lngBytesProcessed + intBytesInCurrentBlock;
             }
 
-            csPlainTextrver.FlushFinalBlock();
+            csPlainText.FlushFinalBlock();
 
-            msPlainTexteam.Position = 0;
-            string strDecryptedData = Encoding.UTF8.GetString(msPlainTexteam.ToArray());
+            msPlainText.Position = 0;
+            string strDecryptedData = Encoding.UTF8.GetString(msPlainText.ToArray());
 
-            csPlainTextrver.Close();
-            msPlainTexteam.Close();
-            msEncryptedDatace.Close();
+            csPlainText.Close();
+            msPlainText.Close();
+            msEncryptedData.Close();
             aesDecryptor.Dispose();
             aesProvider.Dispose();
             return strDecryptedData;
