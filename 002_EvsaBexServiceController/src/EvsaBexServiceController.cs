@@ -245,12 +245,12 @@ namespace EvsaBex.ServiceController {
 			this.ControlUpdate();
 		}
 
-		private void btnHpiFolder_Click(object sender, EventArgs e) {
-			FolderBrowserDialog ofd = new FolderBrowserDialog();
+		private void btnVbFolder_Click(object sender, EventArgs e) {
+			FolderBrowserDialog folderDialog = new FolderBrowserDialog();
 
-			ofd.Description = "Select the root folder for storing EvsaBex Messages.";
-			if (ofd.ShowDialog(this) == DialogResult.OK){
-				this.txtVbMessageRootFolder.Text = ofd.SelectedPath;
+			folderDialog.Description = "Select the root folder for storing EvsaBex Messages.";
+			if (folderDialog.ShowDialog(this) == DialogResult.OK){
+				this.txtVbMessageRootFolder.Text = folderDialog.SelectedPath;
 			}
 		}
 
@@ -379,11 +379,11 @@ namespace EvsaBex.ServiceController {
 			this.ControlUpdate();
 		}
 
-		private void txtFacilityId_TextChanged(object sender, EventArgs e) {
+		private void txtEndpointId_TextChanged(object sender, EventArgs e) {
 			this.unsavedConfigChanges = true;
 		}
 
-		private void queuerIntervalUpDown_ValueChanged(object sender, EventArgs e) {
+		private void directoryIntervalUpDown_ValueChanged(object sender, EventArgs e) {
 			this.unsavedConfigChanges = true;
 		}
 
@@ -399,7 +399,7 @@ namespace EvsaBex.ServiceController {
 			this.unsavedConfigChanges = true;
 		}
 
-		private void txtHpiMessageRootFolder_TextChanged(object sender, EventArgs e) {
+		private void txtVbMessageRootFolder_TextChanged(object sender, EventArgs e) {
 			this.unsavedConfigChanges = true;
 		}
 
@@ -527,7 +527,7 @@ namespace EvsaBex.ServiceController {
 			this.txtEndpointId.Name = "txtEndpointId";
 			this.txtEndpointId.Size = new System.Drawing.Size(168, 20);
 			this.txtEndpointId.TabIndex = 1;
-			this.txtEndpointId.TextChanged += new System.EventHandler(this.txtFacilityId_TextChanged);
+			this.txtEndpointId.TextChanged += new System.EventHandler(this.txtEndpointId_TextChanged);
 			// 
 			// FacilityLabel
 			// 
@@ -624,7 +624,7 @@ namespace EvsaBex.ServiceController {
 			this.btnVbFolder.TabIndex = 11;
 			this.btnVbFolder.Text = "...";
 			this.btnVbFolder.UseVisualStyleBackColor = true;
-			this.btnVbFolder.Click += new System.EventHandler(this.btnHpiFolder_Click);
+			this.btnVbFolder.Click += new System.EventHandler(this.btnVbFolder_Click);
 			// 
 			// txtVbMessageRootFolder
 			// 
@@ -634,7 +634,7 @@ namespace EvsaBex.ServiceController {
 			this.txtVbMessageRootFolder.Name = "txtVbMessageRootFolder";
 			this.txtVbMessageRootFolder.Size = new System.Drawing.Size(242, 20);
 			this.txtVbMessageRootFolder.TabIndex = 10;
-			this.txtVbMessageRootFolder.TextChanged += new System.EventHandler(this.txtHpiMessageRootFolder_TextChanged);
+			this.txtVbMessageRootFolder.TextChanged += new System.EventHandler(this.txtVbMessageRootFolder_TextChanged);
 			// 
 			// cboLogLevel
 			// 
@@ -667,7 +667,7 @@ namespace EvsaBex.ServiceController {
             0,
             0,
             0});
-			this.directoryIntervalUpDown.ValueChanged += new System.EventHandler(this.queuerIntervalUpDown_ValueChanged);
+			this.directoryIntervalUpDown.ValueChanged += new System.EventHandler(this.directoryIntervalUpDown_ValueChanged);
 			// 
 			// LogLevelLabel
 			// 

@@ -143,13 +143,12 @@ namespace EvsaBex.ServiceController
                 processInstaller.Account = ServiceAccount.LocalSystem;
 
                 ServiceInstaller serviceInstaller = new ServiceInstaller();
-                InstallContext Context = new InstallContext();
 
                 // The installer takes the service exe location from this assemblypath argument.
                 string path = string.Format("/assemblypath={0}", RuntimeFolder + ServiceExeFile);
                 string[] commandLine = { path };
 
-                Context = new InstallContext(string.Empty, commandLine);
+                InstallContext Context = new InstallContext(string.Empty, commandLine);
                 serviceInstaller.Context = Context;
 
                 serviceInstaller.DisplayName = ServiceName;
@@ -526,9 +525,9 @@ namespace EvsaBex.ServiceController
 
             try
             {
-                string[] dirs = Directory.GetFiles(UpdatesFolder);
+                string[] files = Directory.GetFiles(UpdatesFolder);
 
-                foreach (string file in dirs)
+                foreach (string file in files)
                 {
                     // Strips the folder prefix to get the bare file name, for example
                     // "…\ServiceUpdates\x.dll" becomes "x.dll".
