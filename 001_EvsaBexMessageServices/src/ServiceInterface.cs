@@ -102,9 +102,9 @@ namespace EvsaBex.MessageServices
                     Log.Write("Directory Services Started", LogLevel.Normal);
                 }
             }
-            catch (Exception directorServicesConfigException)
+            catch (Exception directoryServicesConfigException)
             {
-                Log.Write("Directory Services Configuration Error: " + directorServicesConfigException.Message, LogLevel.ExceptionOnly);
+                Log.Write("Directory Services Configuration Error: " + directoryServicesConfigException.Message, LogLevel.ExceptionOnly);
             }
 
             // Start Outgoing Message Service

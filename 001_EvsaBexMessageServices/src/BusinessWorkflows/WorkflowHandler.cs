@@ -9,10 +9,10 @@ namespace EvsaBex.MessageServices.BusinessWorkflows
     {
         #region General Methods
         //! OUT Entry Point
-        public static void SendMessages(string vbMessageFolder, string endpointId, List<EndpointDirectoryEntry> endpoinDirectory, bool archiveMessages)
+        public static void SendMessages(string vbMessageFolder, string endpointId, List<EndpointDirectoryEntry> endpointDirectory, bool archiveMessages)
         {
             Log.Write("EvsaBex.MessageServices.BusinessWorkflows.WorkflowHandler.SendMessages()", LogLevel.Detailed);
-            BusinessClasses.MessageFolder.SendFiles(vbMessageFolder, endpointId, endpoinDirectory, archiveMessages);
+            BusinessClasses.MessageFolder.SendFiles(vbMessageFolder, endpointId, endpointDirectory, archiveMessages);
         }
 
         //! IN Entry Point

@@ -151,10 +151,10 @@ namespace EvsaBex.MessageServices.ServiceInterfaces
                 httpWebPostRequest = AddSecurityCredentials(httpWebPostRequest);
 
                 // Prepare HttpPost Body as Xml Serialzed Object
-                var maxXmlSerializer = new XmlSerializer(typeof(SaveHiMessageRequest));
+                var xmlSerializer = new XmlSerializer(typeof(SaveHiMessageRequest));
                 using (MemoryStream msObjectStream = new MemoryStream())
                 {
-                    maxXmlSerializer.Serialize(msObjectStream, saveRequest);
+                    xmlSerializer.Serialize(msObjectStream, saveRequest);
                     byte[] binaryBodyData = msObjectStream.ToArray();
 
                     httpWebPostRequest.ContentLength = binaryBodyData.Length; // Body Length of Data
@@ -323,10 +323,10 @@ namespace EvsaBex.MessageServices.ServiceInterfaces
                 httpWebPostRequest = AddSecurityCredentials(httpWebPostRequest);
 
                 // Prepare HttpPost Body as Xml Serialzed Object
-                var maxXmlSerializer = new XmlSerializer(typeof(SaveHimLogRequest));
+                var xmlSerializer = new XmlSerializer(typeof(SaveHimLogRequest));
                 using (var msObjectStream = new MemoryStream())
                 {
-                    maxXmlSerializer.Serialize(msObjectStream, saveHimLogRequest);
+                    xmlSerializer.Serialize(msObjectStream, saveHimLogRequest);
                     byte[] binaryBodyData = msObjectStream.ToArray();
 
                     httpWebPostRequest.ContentLength = binaryBodyData.Length; // Body Length of Data
